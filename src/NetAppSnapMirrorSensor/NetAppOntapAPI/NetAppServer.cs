@@ -24,7 +24,7 @@ namespace NetAppOntapAPI
         public NetAppServer(ref Logger log)
         {
             _log = log;
-            _url = "http://" + Config.Instance["host"] + "/servlets/netapp.servlets.admin.XMLrequest_filer";
+            _url = "https://" + Config.Instance["host"] + "/servlets/netapp.servlets.admin.XMLrequest_filer";
             var credentials = Encoding.UTF8.GetBytes(Config.Instance["user"] + ":" + Config.Instance["password"]);
             _client.DefaultRequestHeaders.Add("Authorization", "Basic " + Convert.ToBase64String(credentials));
         }

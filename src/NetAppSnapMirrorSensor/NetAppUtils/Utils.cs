@@ -19,7 +19,7 @@ namespace NetAppUtils
                 var index = Array.IndexOf(args, "--" + item.Option);
                 if (index >= 0)
                 {
-                    item.Value = item.HasValue ? args[index + 1] : true;
+                    item.Value = args[index + 1];
                 }
                 else if (item.Required)
                 {

@@ -17,13 +17,7 @@ namespace Paessler.Xml
         private readonly string _channel;
         private readonly object _value;
 
-        public Result(string channel, long value)
-        {
-            _channel = channel;
-            _value = value;
-        }
-
-        public Result(string channel, float value)
+        public Result(string channel, object value)
         {
             _channel = channel;
             _value = value;
