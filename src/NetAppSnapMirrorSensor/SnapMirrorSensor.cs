@@ -146,9 +146,9 @@ namespace NetAppSnapMirrorSensor
             return 0;
         }
 
-        private static int PolicyTypeToLookup(string status)
+        private static int PolicyTypeToLookup(string policyType)
         {
-            switch (status)
+            switch (policyType)
             {
                 case "async_mirror":
                 case "sync_mirror": return 1;
